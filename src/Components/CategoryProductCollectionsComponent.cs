@@ -135,7 +135,7 @@ namespace ObneRia.Nop.Plugins.SmartProductCollections.Components
         /// Returns true only when all four checks pass, in order, so the null and Deleted test runs
         /// before any service call.
         /// </summary>
-        private async Task<bool> IsCategoryAvailableAsync(Nop.Core.Domain.Catalog.Category category)
+        private async Task<bool> IsCategoryAvailableAsync(global::Nop.Core.Domain.Catalog.Category category)
         {
             if (category == null || category.Deleted)
             {

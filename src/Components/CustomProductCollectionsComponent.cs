@@ -15,6 +15,7 @@ using Nop.Web.Framework.Components;
 using System;
 using ObneRia.Nop.Framework.Components;
 using ObneRia.Nop.Plugins.SmartProductCollections.Domain;
+using ObneRia.Nop.Plugins.SmartProductCollections.Domain.Enums;
 using ObneRia.Nop.Plugins.SmartProductCollections.Extensions;
 using ObneRia.Nop.Plugins.SmartProductCollections.Infrastructure;
 using ObneRia.Nop.Plugins.SmartProductCollections.Infrastructure.Constants;

@@ -20,8 +20,6 @@ using Nop.Services.Orders;
 using Nop.Services.Security;
 using Nop.Services.Stores;
 using ObneRia.Nop.Mappings.Domain;
-using ObneRia.Nop.Mappings.Extensions;
-using ObneRia.Nop.Mappings.Infrastructure.Caching;
 using ObneRia.Nop.Mappings.Services;
 using ObneRia.Nop.Plugins.SmartProductCollections.Domain;
 using ObneRia.Nop.Plugins.SmartProductCollections.Domain.Enums;

@@ -24,27 +24,22 @@ using Nop.Services.Customers;
 using Nop.Services.Localization;
 using Nop.Services.Stores;
 using Nop.Web.Framework.Mvc;
-using ObneRia.Nop.Core.Constants;
 using ObneRia.Nop.Core.Helpers;
-using ObneRia.Nop.Core.Infrastructure;
 using ObneRia.Nop.Framework;
 using ObneRia.Nop.Framework.Areas.Admin.ControllerAttributes;
 using ObneRia.Nop.Framework.Areas.Admin.Controllers;
 using ObneRia.Nop.Framework.Areas.Admin.Helpers;
-using ObneRia.Nop.Framework.Areas.Admin.Models.Common;
-using ObneRia.Nop.Framework.Areas.Admin.Services;
 using ObneRia.Nop.Plugins.SmartProductCollections.Areas.Admin.Extensions;
 using ObneRia.Nop.Plugins.SmartProductCollections.Areas.Admin.Models;
 using ObneRia.Nop.Plugins.SmartProductCollections.Domain;
 using ObneRia.Nop.Plugins.SmartProductCollections.Domain.Enums;
 using ObneRia.Nop.Plugins.SmartProductCollections.Helpers;
 using ObneRia.Nop.Plugins.SmartProductCollections.Services;
-using ObneRia.Nop.Plugins.SmartProductCollections.Services.Caching;
 
 namespace ObneRia.Nop.Plugins.SmartProductCollections.Areas.Admin.Controllers
 {
 	[ManagePluginsAdminAuthorize("ObneRia.Nop.Plugins.SmartProductCollections", false)]
-	public class CategoriesProductCollectionsAdminController : Base7SpikesAdminController
+	public class CategoriesProductCollectionsAdminController : BasenorveRiaAdminController
 	{
 		#region Fields
 
@@ -181,7 +176,7 @@ namespace ObneRia.Nop.Plugins.SmartProductCollections.Areas.Admin.Controllers
             // Both caches are cleared after the writes so that the next read sees the new settings
             // and group counts. The second call clears only entries under this plugin's prefix.
             await _settingService.ClearCacheAsync();
-            await _cacheManager.RemoveByPrefixAsync("nop.pres.7spikes.smartproductcollections");
+            await _cacheManager.RemoveByPrefixAsync(Constants.CacheKeys.SmartProductCollectionsBaseCacheKey);
 
             SuccessNotification(await _localizationService.GetResourceAsync("Admin.Configuration.Updated"));
 
