@@ -134,7 +134,7 @@ var freshDatabase = !File.Exists(databasePath);
 using (var scope = app.Services.CreateScope())
 {
     var db = scope.ServiceProvider.GetRequiredService<NopDataConnection>();
-    var createTable = typeof(Program).GetMethod(nameof(Host.CreateTable), BindingFlags.Static | BindingFlags.Public);
+    var createTable = typeof(Host).GetMethod(nameof(Host.CreateTable), BindingFlags.Static | BindingFlags.Public);
     foreach (var entityType in typeof(SettingService).Assembly.GetTypes().Where(t => t.IsSubclassOf(typeof(BaseEntity)) && !t.IsAbstract))
         createTable.MakeGenericMethod(entityType).Invoke(null, new object[] { db });
 

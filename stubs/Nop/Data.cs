@@ -216,12 +216,13 @@ namespace Nop.Data.Migrations
     }
 
     /// <summary>
-    /// A migration version from a date string "yyyy/MM/dd HH:mm:ss:fffffff" (its ticks).
+    /// A migration version from a date string "yyyy/MM/dd HH:mm:ss:fffffff" (its ticks). It runs
+    /// outside a runner transaction, since a migration's services write through their own connection.
     /// </summary>
     public class NopMigrationAttribute : MigrationAttribute
     {
         public NopMigrationAttribute(string dateTime, string description, MigrationProcessType targetMigrationProcess = MigrationProcessType.NoMatter)
-            : base(DateTime.ParseExact(dateTime, "yyyy/MM/dd HH:mm:ss:fffffff", System.Globalization.CultureInfo.InvariantCulture).Ticks, description)
+            : base(DateTime.ParseExact(dateTime, "yyyy/MM/dd HH:mm:ss:fffffff", System.Globalization.CultureInfo.InvariantCulture).Ticks, TransactionBehavior.None, description)
         {
             this.TargetMigrationProcess = targetMigrationProcess;
         }
