@@ -16,6 +16,7 @@ using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.Razor;
+using Microsoft.AspNetCore.Routing;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
@@ -162,8 +163,9 @@ app.MapGet("/Admin", (BaseAdminWidgetPluginnorveRia plugin, ILocalizationService
         "</ul></body></html>", "text/html"));
 app.MapPost("/Admin/Install", async (HttpContext context) => { await Host.InstallAsync(context.RequestServices); return Results.Redirect("/Admin"); });
 app.MapPost("/Admin/Uninstall", async (HttpContext context) => { await Host.UninstallAsync(context.RequestServices); return Results.Redirect("/Admin"); });
-app.MapGet("/zone/{widgetZone}", (string widgetZone, BaseAdminWidgetPluginnorveRia plugin) =>
-    new ViewComponentResult { ViewComponentName = plugin.GetWidgetViewComponentName(widgetZone), Arguments = new { widgetZone } });
+app.MapGet("/zone/{widgetZone}", (HttpContext context, string widgetZone, BaseAdminWidgetPluginnorveRia plugin) =>
+    new ViewComponentResult { ViewComponentName = plugin.GetWidgetViewComponentName(widgetZone), Arguments = new { widgetZone } }
+        .ExecuteResultAsync(new ActionContext(context, context.GetRouteData(), new Microsoft.AspNetCore.Mvc.Abstractions.ActionDescriptor())));
 
 app.Run();
 
