@@ -135,11 +135,12 @@ public class JobTests
 
     [Theory]
     [InlineData("5", 0, "Desktop PC")]
-    [InlineData("10", 0, "Cookbook,Desktop PC")]
+    [InlineData("10", 0, "Cookbook,Laptop,Desktop PC")]
     [InlineData("15", 0, "Laptop,Cookbook,Desktop PC")]
     [InlineData("20", 0, "Laptop")]
     [InlineData("25", 15, "Desktop PC,Laptop")]
     [InlineData("30", 10, "Laptop,Desktop PC")]
+    [InlineData("30", 35, "Desktop PC")]
     [InlineData("35", 5, "Cookbook,Desktop PC")]
     [InlineData("40", 50, "Cookbook,Desktop PC")]
     public async Task TabGridShowsTheProductsOfEachSourceType(string sourceType, int sortMethod, string expected)
@@ -165,6 +166,8 @@ public class JobTests
         Assert.Contains("Notebooks", block);
         Assert.Contains("Price Asc", block);
         Assert.Contains("Desktop PC", block);
+        // The block's first tab leaves out subcategories; the tab alone, as its group says, does not.
+        Assert.Contains("Laptop", await host.Post("/GetProductsForItemSPC/", "id=1"));
         Assert.Equal(string.Empty, await host.Post("/PrepareCategoryGroupSPC/", "categoryId=99"));
     }
 

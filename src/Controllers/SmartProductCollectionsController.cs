@@ -190,10 +190,9 @@ namespace ObneRia.Nop.Plugins.SmartProductCollections.Controllers
 
             // Uses the same cache key constant and key parts as the first tab in
             // PrepareCategoryTabsAsync. This action and that tab therefore share one cached id
-            // list per role set, item and store, and whichever stores it first is what both read
-            // until it expires.
+            // list per role set, item, store, product count and subcategory choice.
             var productIds = await _staticCacheManager.GetAsync(
-                StaticCacheManager.PrepareKeyForDefaultCache(CacheKeys.SmartProductCollectionsGroupItemsCacheKey, (await CustomerService.GetCustomerRoleIdsAsync(customer)), groupItem.Id, currentStoreId),
+                StaticCacheManager.PrepareKeyForDefaultCache(CacheKeys.SmartProductCollectionsGroupItemsCacheKey, (await CustomerService.GetCustomerRoleIdsAsync(customer)), groupItem.Id, currentStoreId, groupItemGroup.NumberOfProductsPerItem, showProductsFromSubcategories),
                 async () => {
                 var productIdsTempResult = (await GetProductsBasedOnSourceTypeAsync(groupItem.Id, groupItem.SourceType, groupItemGroup.NumberOfProductsPerItem, groupItem.EntityId, groupItem.SortMethod, showProductsFromSubcategories))
                     .Select(product => product.Id)
@@ -309,8 +308,8 @@ namespace ObneRia.Nop.Plugins.SmartProductCollections.Controllers
                 {
                     FullSizeImageUrl = await _pictureService.GetPictureUrlAsync(category.PictureId, 0),
                     ImageUrl = await _pictureService.GetPictureUrlAsync(category.PictureId, pictureSize),
-                    Title = string.Format(await _localizationService.GetResourceAsync("Media.Category.ImageLinkTitleFormat"), category.Name),
-                    AlternateText = string.Format(await _localizationService.GetResourceAsync("Media.Category.ImageAlternateTextFormat"), category.Name),
+                    Title = string.Format(await _localizationService.GetResourceAsync("Media.Category.ImageLinkTitleFormat"), await _localizationService.GetLocalizedAsync(category, x => x.Name)),
+                    AlternateText = string.Format(await _localizationService.GetResourceAsync("Media.Category.ImageAlternateTextFormat"), await _localizationService.GetLocalizedAsync(category, x => x.Name)),
                 };
             });
         }
@@ -355,7 +354,7 @@ namespace ObneRia.Nop.Plugins.SmartProductCollections.Controllers
                     // which are the same limits GetProductsForItem applies when given a
                     // categoryId.
                     var productIds = await _staticCacheManager.GetAsync(
-                                        StaticCacheManager.PrepareKeyForDefaultCache(CacheKeys.SmartProductCollectionsGroupItemsCacheKey, (await CustomerService.GetCustomerRoleIdsAsync(await _workContext.GetCurrentCustomerAsync())), tab.Id, currentStoreId),
+                                        StaticCacheManager.PrepareKeyForDefaultCache(CacheKeys.SmartProductCollectionsGroupItemsCacheKey, (await CustomerService.GetCustomerRoleIdsAsync(await _workContext.GetCurrentCustomerAsync())), tab.Id, currentStoreId, numberOfProducts, _smartProductCollectionsCategorySettings.ShowProductsFromSubcategories),
                                         async () =>
                                         {
                                             var productIdsTempResult = (await GetProductsBasedOnSourceTypeAsync(tab.Id, tab.SourceType, numberOfProducts, tab.EntityId, tab.SortMethod, _smartProductCollectionsCategorySettings.ShowProductsFromSubcategories))

@@ -449,11 +449,13 @@ namespace ObneRia.Nop.Plugins.SmartProductCollections.Services
                 return markedAsNewProducts.Take(numberOfProducts).ToList();
             }
 
-            // The Featured sort reads the featured products of categoryId in the given store, then
-            // keeps the first numberOfProducts.
+            // The Featured sort reads the featured products of categoryId, or else of
+            // manufacturerId, in the given store, then keeps the first numberOfProducts.
             if (isFeaturedProduct.HasValue && isFeaturedProduct.Value)
             {
-                var featuredProducts = await _productService.GetCategoryFeaturedProductsAsync(categoryId, storeId);
+                var featuredProducts = categoryId > 0
+                    ? await _productService.GetCategoryFeaturedProductsAsync(categoryId, storeId)
+                    : await _productService.GetManufacturerFeaturedProductsAsync(manufacturerId, storeId);
 
                 return featuredProducts.Take(numberOfProducts).ToList();
             }
@@ -551,9 +553,9 @@ namespace ObneRia.Nop.Plugins.SmartProductCollections.Services
 
         /// <summary>
         /// Builds a best-seller report straight from the tables. Order items are joined to their
-        /// orders and products and left-joined to product categories. Rows are limited to the store
-        /// (0 means any), non-deleted orders, published non-deleted products and, if any category
-        /// ids are given, those categories. They are then grouped per product, summing price
+        /// orders and products. Rows are limited to the store (0 means any), non-deleted orders,
+        /// published non-deleted products and, if any category ids are given, products in any of
+        /// those categories. They are then grouped per product, summing price
         /// excluding tax and quantity.
         /// </summary>
         private async Task<IPagedList<BestsellersReportLine>> BestSellersReportForCategoriesAsync(
@@ -571,15 +573,13 @@ namespace ObneRia.Nop.Plugins.SmartProductCollections.Services
                 from orderItem in _orderItemRepository.Table
                 join o in _orderRepository.Table on orderItem.OrderId equals o.Id
                 join p in _productRepository.Table on orderItem.ProductId equals p.Id
-                join pc in _productCategoryRepository.Table on p.Id equals pc.ProductId into p_pc
-                from pc in p_pc.DefaultIfEmpty()
                 where (
                     (storeId == 0 || storeId == o.StoreId)
                     && !o.Deleted
                     && !p.Deleted
                     && p.Published
                     && (
-                        categoryIds.Count == 0 || categoryIds.Contains(pc.CategoryId)
+                        categoryIds.Count == 0 || _productCategoryRepository.Table.Any(pc => pc.ProductId == p.Id && categoryIds.Contains(pc.CategoryId))
                         )
                 )
                 group orderItem by orderItem.ProductId into g

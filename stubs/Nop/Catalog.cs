@@ -31,6 +31,7 @@ namespace Nop.Services.Catalog
         Task<IList<Product>> GetAllProductsDisplayedOnHomepageAsync();
         Task<IList<Product>> GetProductsMarkedAsNewAsync(int storeId = 0);
         Task<IList<Product>> GetCategoryFeaturedProductsAsync(int categoryId, int storeId = 0);
+        Task<IList<Product>> GetManufacturerFeaturedProductsAsync(int manufacturerId, int storeId = 0);
         Task<IPagedList<Product>> SearchProductsAsync(int pageIndex = 0, int pageSize = int.MaxValue,
             IList<int> categoryIds = null, IList<int> manufacturerIds = null, int storeId = 0, int vendorId = 0,
             bool visibleIndividuallyOnly = false, ProductSortingEnum orderBy = ProductSortingEnum.Position, bool showHidden = false);
@@ -124,6 +125,16 @@ namespace Nop.Services.Catalog
                             join p in this._productRepository.Table on pc.ProductId equals p.Id
                             where pc.CategoryId == categoryId && pc.IsFeaturedProduct && p.Published && !p.Deleted
                             orderby pc.DisplayOrder, p.Id
+                            select p).ToList();
+            return await this.InStoreAsync(products, storeId);
+        }
+
+        public async Task<IList<Product>> GetManufacturerFeaturedProductsAsync(int manufacturerId, int storeId = 0)
+        {
+            var products = (from pm in this._productManufacturerRepository.Table
+                            join p in this._productRepository.Table on pm.ProductId equals p.Id
+                            where pm.ManufacturerId == manufacturerId && pm.IsFeaturedProduct && p.Published && !p.Deleted
+                            orderby pm.DisplayOrder, p.Id
                             select p).ToList();
             return await this.InStoreAsync(products, storeId);
         }

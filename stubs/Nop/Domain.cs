@@ -224,6 +224,7 @@ namespace Nop.Core.Domain.Catalog
     {
         public int ProductId { get; set; }
         public int ManufacturerId { get; set; }
+        public bool IsFeaturedProduct { get; set; }
         public int DisplayOrder { get; set; }
     }
 

@@ -27,7 +27,7 @@ public static class CacheKeys
         new($"{SmartProductCollectionsBaseCacheKey}{{0}}", SmartProductCollectionsBaseCacheKey);
 
     public static CacheKey SmartProductCollectionsGroupItemsCacheKey =>
-        new($"{SmartProductCollectionsBaseCacheKey}group-item-{{0}}-{{1}}-{{2}}", SmartProductCollectionsBaseCacheKey);
+        new($"{SmartProductCollectionsBaseCacheKey}group-item-{{0}}-{{1}}-{{2}}-{{3}}-{{4}}", SmartProductCollectionsBaseCacheKey);
 
     public static CacheKey SmartProductCollectionsProductCollectionsForWidgetsCacheKey =>
         new($"{SmartProductCollectionsBaseCacheKey}product-collection-{{0}}-{{1}}-{{2}}", SmartProductCollectionsBaseCacheKey);
