@@ -304,12 +304,14 @@ namespace ObneRia.Nop.Plugins.SmartProductCollections.Controllers
 
             return await _staticCacheManager.GetAsync(cacheKey, async () =>
             {
+                var categoryName = await _localizationService.GetLocalizedAsync(category, x => x.Name);
+
                 return new PictureModel
                 {
                     FullSizeImageUrl = await _pictureService.GetPictureUrlAsync(category.PictureId, 0),
                     ImageUrl = await _pictureService.GetPictureUrlAsync(category.PictureId, pictureSize),
-                    Title = string.Format(await _localizationService.GetResourceAsync("Media.Category.ImageLinkTitleFormat"), await _localizationService.GetLocalizedAsync(category, x => x.Name)),
-                    AlternateText = string.Format(await _localizationService.GetResourceAsync("Media.Category.ImageAlternateTextFormat"), await _localizationService.GetLocalizedAsync(category, x => x.Name)),
+                    Title = string.Format(await _localizationService.GetResourceAsync("Media.Category.ImageLinkTitleFormat"), categoryName),
+                    AlternateText = string.Format(await _localizationService.GetResourceAsync("Media.Category.ImageAlternateTextFormat"), categoryName),
                 };
             });
         }
