@@ -1,9 +1,9 @@
-// One test per job of ../shared/PLAN.md, driven over HTTP against the example host.
+// One test per feature of the plug-in, driven over HTTP against the example host.
 using System.Net;
 
 namespace Tests;
 
-public class JobTests
+public class FeatureTests
 {
     private const string Settings = "/Admin/SmartProductCollectionsAdmin/Settings";
     private const string Category = "/Admin/CategoriesProductCollectionsAdmin/";
