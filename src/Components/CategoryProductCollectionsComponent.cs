@@ -124,7 +124,7 @@ namespace ObneRia.Nop.Plugins.SmartProductCollections.Components
             {
                 CategoryGroups = categoryGroups,
                 Settings = this._smartProductCollectionsCategorySettings.ToPublicModel(),
-                Theme = await ThemeHelper.GetPluginThemeAsync("ObneRia.Nop.Plugins.SmartProductCollections")
+                Theme = await ThemeHelper.GetPluginThemeAsync(Constants.Plugin.FolderName)
             };
 
             return this.View("CategoryProductCollections", model);

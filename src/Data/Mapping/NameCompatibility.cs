@@ -13,8 +13,8 @@ namespace ObneRia.Nop.Plugins.SmartProductCollections.Data.Mapping
     {
         public Dictionary<Type, string> TableNames => new Dictionary<Type, string>()
         {
-            { typeof(Domain.ProductsGroup), "SS_SPC_ProductsGroup" },
-            { typeof(Domain.ProductsGroupItem), "SS_SPC_ProductsGroupItem" },
+            { typeof(Domain.ProductsGroup), Constants.Plugin.ProductsGroupTableName },
+            { typeof(Domain.ProductsGroupItem), Constants.Plugin.ProductsGroupItemTableName },
         };
 
         public Dictionary<(Type, string), string> ColumnName => new Dictionary<(Type, string), string>()

@@ -23,14 +23,14 @@ namespace ObneRia.Nop.Plugins.SmartProductCollections.Data.Migrations
         public override void Up()
         {
             // The group table is made first so the item table's foreign key has a target.
-            this.CreateOrUpdateTableIfExist<ProductsGroup>("SS_SPC_ProductsGroup");
+            this.CreateOrUpdateTableIfExist<ProductsGroup>(Constants.Plugin.ProductsGroupTableName);
 
-            this.CreateOrUpdateTableIfExist<ProductsGroupItem>("SS_SPC_ProductsGroupItem",
+            this.CreateOrUpdateTableIfExist<ProductsGroupItem>(Constants.Plugin.ProductsGroupItemTableName,
                 new ForeignKeyInfo
                 {
-                    FromTable = "SS_SPC_ProductsGroupItem",
+                    FromTable = Constants.Plugin.ProductsGroupItemTableName,
                     ForeignColumn = "GroupId",
-                    ToTable = "SS_SPC_ProductsGroup",
+                    ToTable = Constants.Plugin.ProductsGroupTableName,
                     PrimaryColumn = "Id",
                     OldForeignKeyNames = new List<string> { "ProductsGroupItem_Group", "FK_SS_SPC_ProductsGroupItem_SS_SPC_ProductsGroup_GroupId" }
                 });
@@ -40,7 +40,7 @@ namespace ObneRia.Nop.Plugins.SmartProductCollections.Data.Migrations
         {
             // Items are deleted before groups because the item table holds the foreign key to the
             // group table.
-            DeleteTablesIfExist(new string[] { "SS_SPC_ProductsGroupItem", "SS_SPC_ProductsGroup" });
+            DeleteTablesIfExist(new string[] { Constants.Plugin.ProductsGroupItemTableName, Constants.Plugin.ProductsGroupTableName });
         }
     }
 }

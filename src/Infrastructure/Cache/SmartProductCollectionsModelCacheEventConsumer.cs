@@ -80,7 +80,7 @@ namespace ObneRia.Nop.Plugins.SmartProductCollections.Infrastructure.Cache
         {
             // The event's product is never read, because any product change can alter any cached
             // tab, so the whole plugin prefix is removed.
-            await _staticCacheManager.RemoveByPrefixAsync("nop.pres.norveria.smartproductcollections");
+            await _staticCacheManager.RemoveByPrefixAsync(CacheKeys.SmartProductCollectionsBaseCacheKey);
         }
 
         /// <summary>
@@ -91,7 +91,7 @@ namespace ObneRia.Nop.Plugins.SmartProductCollections.Infrastructure.Cache
         {
             // A deleted product may still appear in cached tab lists, so they are dropped before
             // they can show it.
-            await _staticCacheManager.RemoveByPrefixAsync("nop.pres.norveria.smartproductcollections");
+            await _staticCacheManager.RemoveByPrefixAsync(CacheKeys.SmartProductCollectionsBaseCacheKey);
         }
 
         /// <summary>
@@ -102,7 +102,7 @@ namespace ObneRia.Nop.Plugins.SmartProductCollections.Infrastructure.Cache
         {
             // Updates to name, price or publish state can change how a tab sorts or filters, so
             // the whole prefix is cleared again.
-            await _staticCacheManager.RemoveByPrefixAsync("nop.pres.norveria.smartproductcollections");
+            await _staticCacheManager.RemoveByPrefixAsync(CacheKeys.SmartProductCollectionsBaseCacheKey);
         }
         #endregion
 
@@ -116,7 +116,7 @@ namespace ObneRia.Nop.Plugins.SmartProductCollections.Infrastructure.Cache
         {
             // A new group can add a tab block to a page, so cached models built without it are
             // removed.
-            await _staticCacheManager.RemoveByPrefixAsync("nop.pres.norveria.smartproductcollections");
+            await _staticCacheManager.RemoveByPrefixAsync(CacheKeys.SmartProductCollectionsBaseCacheKey);
         }
 
         /// <summary>
@@ -126,7 +126,7 @@ namespace ObneRia.Nop.Plugins.SmartProductCollections.Infrastructure.Cache
         public async Task HandleEventAsync(EntityDeletedEvent<ProductsGroup> eventMessage)
         {
             // Removes cached models that would still render the deleted group.
-            await _staticCacheManager.RemoveByPrefixAsync("nop.pres.norveria.smartproductcollections");
+            await _staticCacheManager.RemoveByPrefixAsync(CacheKeys.SmartProductCollectionsBaseCacheKey);
         }
 
         /// <summary>
@@ -137,7 +137,7 @@ namespace ObneRia.Nop.Plugins.SmartProductCollections.Infrastructure.Cache
         {
             // Any edit to a group, such as title, zone or product count, invalidates every cached
             // model under the prefix.
-            await _staticCacheManager.RemoveByPrefixAsync("nop.pres.norveria.smartproductcollections");
+            await _staticCacheManager.RemoveByPrefixAsync(CacheKeys.SmartProductCollectionsBaseCacheKey);
         }
         #endregion
 
@@ -151,7 +151,7 @@ namespace ObneRia.Nop.Plugins.SmartProductCollections.Infrastructure.Cache
         {
             // Adding an item to a group changes that group's tab list, and the prefix removal
             // covers it with everything else.
-            await _staticCacheManager.RemoveByPrefixAsync("nop.pres.norveria.smartproductcollections");
+            await _staticCacheManager.RemoveByPrefixAsync(CacheKeys.SmartProductCollectionsBaseCacheKey);
         }
 
         /// <summary>
@@ -161,7 +161,7 @@ namespace ObneRia.Nop.Plugins.SmartProductCollections.Infrastructure.Cache
         public async Task HandleEventAsync(EntityDeletedEvent<ProductsGroupItem> eventMessage)
         {
             // Cached tab lists would still include the deleted item, so they are dropped.
-            await _staticCacheManager.RemoveByPrefixAsync("nop.pres.norveria.smartproductcollections");
+            await _staticCacheManager.RemoveByPrefixAsync(CacheKeys.SmartProductCollectionsBaseCacheKey);
         }
 
         /// <summary>
@@ -172,7 +172,7 @@ namespace ObneRia.Nop.Plugins.SmartProductCollections.Infrastructure.Cache
         {
             // A changed source type, entity id or sort method means different products, so cached
             // results cannot be reused.
-            await _staticCacheManager.RemoveByPrefixAsync("nop.pres.norveria.smartproductcollections");
+            await _staticCacheManager.RemoveByPrefixAsync(CacheKeys.SmartProductCollectionsBaseCacheKey);
         }
         #endregion
 
@@ -188,7 +188,7 @@ namespace ObneRia.Nop.Plugins.SmartProductCollections.Infrastructure.Cache
             // plugin do not force a rebuild.
             if (eventMessage.Entity.EntityType == Plugin.EntityType)
             {
-                await _staticCacheManager.RemoveByPrefixAsync("nop.pres.norveria.smartproductcollections");
+                await _staticCacheManager.RemoveByPrefixAsync(CacheKeys.SmartProductCollectionsBaseCacheKey);
             }
         }
 
@@ -202,7 +202,7 @@ namespace ObneRia.Nop.Plugins.SmartProductCollections.Infrastructure.Cache
             // to clear the cache.
             if (eventMessage.Entity.EntityType == Plugin.EntityType)
             {
-                await _staticCacheManager.RemoveByPrefixAsync("nop.pres.norveria.smartproductcollections");
+                await _staticCacheManager.RemoveByPrefixAsync(CacheKeys.SmartProductCollectionsBaseCacheKey);
             }
         }
 
@@ -216,7 +216,7 @@ namespace ObneRia.Nop.Plugins.SmartProductCollections.Infrastructure.Cache
             // cleared only on a match.
             if (eventMessage.Entity.EntityType == Plugin.EntityType)
             {
-                await _staticCacheManager.RemoveByPrefixAsync("nop.pres.norveria.smartproductcollections");
+                await _staticCacheManager.RemoveByPrefixAsync(CacheKeys.SmartProductCollectionsBaseCacheKey);
             }
         }
         #endregion
@@ -231,7 +231,7 @@ namespace ObneRia.Nop.Plugins.SmartProductCollections.Infrastructure.Cache
         {
             // Category and manufacturer tabs draw on category links, so a new link clears every
             // cached model under the prefix.
-            await _staticCacheManager.RemoveByPrefixAsync("nop.pres.norveria.smartproductcollections");
+            await _staticCacheManager.RemoveByPrefixAsync(CacheKeys.SmartProductCollectionsBaseCacheKey);
         }
 
         /// <summary>
@@ -242,7 +242,7 @@ namespace ObneRia.Nop.Plugins.SmartProductCollections.Infrastructure.Cache
         {
             // Removing a product from a category can shrink a category tab, so cached results are
             // dropped.
-            await _staticCacheManager.RemoveByPrefixAsync("nop.pres.norveria.smartproductcollections");
+            await _staticCacheManager.RemoveByPrefixAsync(CacheKeys.SmartProductCollectionsBaseCacheKey);
         }
 
         /// <summary>
@@ -253,7 +253,7 @@ namespace ObneRia.Nop.Plugins.SmartProductCollections.Infrastructure.Cache
         {
             // A changed link, for example its display order, can change tab contents or order, so
             // the prefix is cleared.
-            await _staticCacheManager.RemoveByPrefixAsync("nop.pres.norveria.smartproductcollections");
+            await _staticCacheManager.RemoveByPrefixAsync(CacheKeys.SmartProductCollectionsBaseCacheKey);
         }
         #endregion
 

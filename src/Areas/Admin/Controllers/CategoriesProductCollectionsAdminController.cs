@@ -38,7 +38,7 @@ using ObneRia.Nop.Plugins.SmartProductCollections.Services;
 
 namespace ObneRia.Nop.Plugins.SmartProductCollections.Areas.Admin.Controllers
 {
-	[ManagePluginsAdminAuthorize("ObneRia.Nop.Plugins.SmartProductCollections", false)]
+	[ManagePluginsAdminAuthorize(Constants.Plugin.SystemName, false)]
 	public class CategoriesProductCollectionsAdminController : BasenorveRiaAdminController
 	{
 		#region Fields
@@ -288,7 +288,7 @@ namespace ObneRia.Nop.Plugins.SmartProductCollections.Areas.Admin.Controllers
 			// fallback name is used, and no option is selected when that zone is not supported.
 			var defaultWidgetZone = await _settingService.GetSettingByKeyAsync("SmartProductCollectionsCategorySettings.DefaultSelectedWidgetZone", "home_page_before_news");
 
-			return (await _installHelper.GetSupportedWidgetZonesAsync("ObneRia.Nop.Plugins.SmartProductCollections")).Select(x => new SelectListItem
+			return (await _installHelper.GetSupportedWidgetZonesAsync(Constants.Plugin.SystemName)).Select(x => new SelectListItem
 			{
 				Text = x.ToString(),
 				Value = x.ToString(),

@@ -38,7 +38,7 @@ namespace ObneRia.Nop.Plugins.SmartProductCollections.Areas.Admin.Controllers
     /// <summary>
     /// This class-level attribute applies to every action below, including the AJAX endpoints.
     /// </summary>
-    [ManagePluginsAdminAuthorize("ObneRia.Nop.Plugins.SmartProductCollections", false)]
+    [ManagePluginsAdminAuthorize(Constants.Plugin.SystemName, false)]
     public class CustomProductCollectionsAdminController : BasenorveRiaAdminController
     {
         #region Private Fields
@@ -648,7 +648,7 @@ namespace ObneRia.Nop.Plugins.SmartProductCollections.Areas.Admin.Controllers
         {
             var defaultWidgetZone = await _settingService.GetSettingByKeyAsync("SmartProductCollectionsSettings.DefaultSelectedWidgetZone", "home_page_before_products");
 
-            var widgetZones = (await _installHelper.GetSupportedWidgetZonesAsync("ObneRia.Nop.Plugins.SmartProductCollections"))
+            var widgetZones = (await _installHelper.GetSupportedWidgetZonesAsync(Constants.Plugin.SystemName))
                 .ToList()
                 .Select(x => new SelectListItem
                 {

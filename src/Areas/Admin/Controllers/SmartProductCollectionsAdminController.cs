@@ -17,7 +17,7 @@ using ObneRia.Nop.Plugins.SmartProductCollections.Domain;
 
 namespace ObneRia.Nop.Plugins.SmartProductCollections.Areas.Admin.Controllers
 {
-    [ManagePluginsAdminAuthorize("ObneRia.Nop.Plugins.SmartProductCollections", false)]
+    [ManagePluginsAdminAuthorize(Constants.Plugin.SystemName, false)]
     public class SmartProductCollectionsAdminController : BasenorveRiaAdminController
     {
         #region Fields
