@@ -175,7 +175,7 @@ namespace ObneRia.Nop.Plugins.SmartProductCollections.Controllers
             // example, with a group set to 12 per item and a category setting of 8, a call with
             // categoryId 3 asks for 8 products. The count is written onto the loaded group object
             // before the cache lookup reads it.
-            if (categoryId > default(int))
+            if (categoryId > 0)
             {
                 groupItemGroup.NumberOfProductsPerItem = _smartProductCollectionsCategorySettings.NumberOfProducts;
 
@@ -193,12 +193,9 @@ namespace ObneRia.Nop.Plugins.SmartProductCollections.Controllers
             // list per role set, item, store, product count and subcategory choice.
             var productIds = await _staticCacheManager.GetAsync(
                 StaticCacheManager.PrepareKeyForDefaultCache(CacheKeys.SmartProductCollectionsGroupItemsCacheKey, (await CustomerService.GetCustomerRoleIdsAsync(customer)), groupItem.Id, currentStoreId, groupItemGroup.NumberOfProductsPerItem, showProductsFromSubcategories),
-                async () => {
-                var productIdsTempResult = (await GetProductsBasedOnSourceTypeAsync(groupItem.Id, groupItem.SourceType, groupItemGroup.NumberOfProductsPerItem, groupItem.EntityId, groupItem.SortMethod, showProductsFromSubcategories))
+                async () => (await GetProductsBasedOnSourceTypeAsync(groupItem.Id, groupItem.SourceType, groupItemGroup.NumberOfProductsPerItem, groupItem.EntityId, groupItem.SortMethod, showProductsFromSubcategories))
                     .Select(product => product.Id)
-                    .ToArray();
-            return productIdsTempResult;
-            });
+                    .ToArray());
 
             // Only ids come from the cache; products and their overview models are rebuilt from
             // current data on every request.
@@ -357,13 +354,9 @@ namespace ObneRia.Nop.Plugins.SmartProductCollections.Controllers
                     // categoryId.
                     var productIds = await _staticCacheManager.GetAsync(
                                         StaticCacheManager.PrepareKeyForDefaultCache(CacheKeys.SmartProductCollectionsGroupItemsCacheKey, (await CustomerService.GetCustomerRoleIdsAsync(await _workContext.GetCurrentCustomerAsync())), tab.Id, currentStoreId, numberOfProducts, _smartProductCollectionsCategorySettings.ShowProductsFromSubcategories),
-                                        async () =>
-                                        {
-                                            var productIdsTempResult = (await GetProductsBasedOnSourceTypeAsync(tab.Id, tab.SourceType, numberOfProducts, tab.EntityId, tab.SortMethod, _smartProductCollectionsCategorySettings.ShowProductsFromSubcategories))
-                                    .Select(product => product.Id)
-                                    .ToArray();
-                                            return productIdsTempResult;
-                                        });
+                                        async () => (await GetProductsBasedOnSourceTypeAsync(tab.Id, tab.SourceType, numberOfProducts, tab.EntityId, tab.SortMethod, _smartProductCollectionsCategorySettings.ShowProductsFromSubcategories))
+                                            .Select(product => product.Id)
+                                            .ToArray());
 
                     var productImageSize = _smartProductCollectionsSettings.ProductThumbImageSize;
 
@@ -395,10 +388,8 @@ namespace ObneRia.Nop.Plugins.SmartProductCollections.Controllers
             ProductsSortMethod sortMethod = ProductsSortMethod.DefaultOrder,
             bool showProductsFromSubcategories = true)
         {
-            var products = await _productsGroupItemService.GetProductsBasedOnSourceTypeAsync(groupItemId, sourceType, numberOfProducts,
+            return await _productsGroupItemService.GetProductsBasedOnSourceTypeAsync(groupItemId, sourceType, numberOfProducts,
                 entityId, sortMethod, (await _storeContext.GetCurrentStoreAsync()).Id, showProductsFromSubcategories: showProductsFromSubcategories);
-
-            return products;
         }
 
         #endregion

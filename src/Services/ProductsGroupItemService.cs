@@ -118,9 +118,7 @@ namespace ObneRia.Nop.Plugins.SmartProductCollections.Services
 
         public async Task<ProductsGroupItem> GetGroupItemByIdAsync(int id)
         {
-            var groupItem = await this._productsGroupItemRepository.GetByIdAsync(id);
-
-            return groupItem;
+            return await this._productsGroupItemRepository.GetByIdAsync(id);
         }
 
         /// <summary>
@@ -178,12 +176,10 @@ namespace ObneRia.Nop.Plugins.SmartProductCollections.Services
         /// </summary>
         public async Task<IList<int>> GetMappedProductsAsync(int itemId)
         {
-            var networkMappings = await _entityMappingService.GetAllEntityMappingsByEntityTypeAndEntityIdAsync(Constants.Plugin.EntityType, itemId);
+            var itemMappings = await _entityMappingService.GetAllEntityMappingsByEntityTypeAndEntityIdAsync(Constants.Plugin.EntityType, itemId);
 
-            var mappedProducts = networkMappings.OrderBy(x => x.DisplayOrder)
+            return itemMappings.OrderBy(x => x.DisplayOrder)
                 .Select(x => x.MappedEntityId).ToList();
-
-            return mappedProducts;
         }
 
         /// <summary>
@@ -333,11 +329,8 @@ namespace ObneRia.Nop.Plugins.SmartProductCollections.Services
             int storeId,
             bool isAdmin)
         {
-            var products = 
-                await _productService.SearchProductsAsync(
+            return await _productService.SearchProductsAsync(
                     pageSize: numberOfProducts, storeId: storeId, visibleIndividuallyOnly: true, orderBy: ProductSortingEnum.CreatedOn, showHidden: isAdmin);
-
-            return products;
         }
 
         /// <summary>
@@ -569,7 +562,7 @@ namespace ObneRia.Nop.Plugins.SmartProductCollections.Services
                 categoryIds = new List<int>();
             }
 
-            var query_billing =
+            var query =
                 from orderItem in _orderItemRepository.Table
                 join o in _orderRepository.Table on orderItem.OrderId equals o.Id
                 join p in _productRepository.Table on orderItem.ProductId equals p.Id
@@ -592,13 +585,11 @@ namespace ObneRia.Nop.Plugins.SmartProductCollections.Services
 
             // Ranking is by quantity sold, not by amount, and equal quantities have no secondary
             // order.
-            query_billing = query_billing.OrderByDescending(x => x.TotalQuantity);
+            query = query.OrderByDescending(x => x.TotalQuantity);
 
             // Page index 0 with pageSize rows takes the top sellers; the default int.MaxValue
             // returns them all.
-            var result_billing = await query_billing.ToPagedListAsync(0, pageSize);
-
-            return result_billing;
+            return await query.ToPagedListAsync(0, pageSize);
         }
     }
 }

@@ -237,7 +237,7 @@ namespace ObneRia.Nop.Plugins.SmartProductCollections.Areas.Admin.Controllers
 
             return continueEditing
                 ? RedirectToAction("UpdateProductsGroup", new { id = productsGroup.Id })
-                : (ActionResult)RedirectToAction("ManageGroups");
+                : RedirectToAction("ManageGroups");
         }
 
         /// <summary>
@@ -254,7 +254,7 @@ namespace ObneRia.Nop.Plugins.SmartProductCollections.Areas.Admin.Controllers
 
             await _productsGroupService.DeleteGroupAsync(group);
 
-            return (await ListProductsGroups(searchModel));
+            return await ListProductsGroups(searchModel);
         }
 
         /// <summary>
@@ -598,11 +598,11 @@ namespace ObneRia.Nop.Plugins.SmartProductCollections.Areas.Admin.Controllers
         /// Writes one localized Title per submitted locale entry. The item's main Title field is
         /// not touched here.
         /// </summary>
-        private async Task UpdateLocalesAsync(ProductsGroupItem group, ProductsGroupItemAdminModel model)
+        private async Task UpdateLocalesAsync(ProductsGroupItem groupItem, ProductsGroupItemAdminModel model)
         {
             foreach (var localized in model.Locales)
             {
-                await _localizedEntityService.SaveLocalizedValueAsync(group, x => x.Title, localized.Title, localized.LanguageId);
+                await _localizedEntityService.SaveLocalizedValueAsync(groupItem, x => x.Title, localized.Title, localized.LanguageId);
             }
         }
 
@@ -648,7 +648,7 @@ namespace ObneRia.Nop.Plugins.SmartProductCollections.Areas.Admin.Controllers
         {
             var defaultWidgetZone = await _settingService.GetSettingByKeyAsync("SmartProductCollectionsSettings.DefaultSelectedWidgetZone", "home_page_before_products");
 
-            var widgetZones = (await _installHelper.GetSupportedWidgetZonesAsync(Constants.Plugin.SystemName))
+            return (await _installHelper.GetSupportedWidgetZonesAsync(Constants.Plugin.SystemName))
                 .ToList()
                 .Select(x => new SelectListItem
                 {
@@ -656,8 +656,6 @@ namespace ObneRia.Nop.Plugins.SmartProductCollections.Areas.Admin.Controllers
                     Value = x.ToString(),
                     Selected = x.ToString().Equals(defaultWidgetZone)
                 }).ToList();
-
-            return widgetZones;
         }
 
         /// <summary>
@@ -665,14 +663,12 @@ namespace ObneRia.Nop.Plugins.SmartProductCollections.Areas.Admin.Controllers
         /// </summary>
         private async Task<IList<SelectListItem>> GetAvailableStoresAsync()
         {
-            var availableStores = (await StoreService.GetAllStoresAsync())
+            return (await StoreService.GetAllStoresAsync())
                 .Select(x => new SelectListItem
                 {
                     Text = x.Name,
                     Value = x.Id.ToString()
                 }).ToList();
-
-            return availableStores;
         }
 
         /// <summary>

@@ -92,7 +92,7 @@ namespace ObneRia.Nop.Plugins.SmartProductCollections.Areas.Admin.Models
         private async System.Threading.Tasks.Task<IList<SelectListItem>> GetLocalizedProductsSourceTypeAsync()
         {
             return await ((ProductsSourceType[]) Enum.GetValues(typeof(ProductsSourceType)))
-                .Cast<ProductsSourceType>().ToList()
+                .ToList()
                 .SelectAwait(async sourceType =>
                 {
                     var sourceTypeName = await this._localizationService
@@ -111,7 +111,7 @@ namespace ObneRia.Nop.Plugins.SmartProductCollections.Areas.Admin.Models
         {
             // Drops CustomList so it cannot be chosen from the list; the remaining methods are
             // translated and valued the same way as source types.
-            return await ((ProductsSortMethod[]) Enum.GetValues(typeof(ProductsSortMethod))).Cast<ProductsSortMethod>()
+            return await ((ProductsSortMethod[]) Enum.GetValues(typeof(ProductsSortMethod)))
                 .Where(x => x != ProductsSortMethod.CustomList).ToList()
                 .SelectAwait(async sortMethod =>
                 {
