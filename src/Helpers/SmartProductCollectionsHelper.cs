@@ -61,10 +61,10 @@ namespace ObneRia.Nop.Plugins.SmartProductCollections.Helpers
         {
             // SelectAwait awaits each breadcrumb in turn before ToListAsync collects the results,
             // so the work grows with the number of categories.
-            var allAvailableCategoriesSelects = await (await _categoryService.GetAllCategoriesAsync()).SelectAwait(async dataSource => new SelectListItem
+            var allAvailableCategoriesSelects = await (await _categoryService.GetAllCategoriesAsync()).SelectAwait(async category => new SelectListItem
             {
-                Text = await _categoryService.GetFormattedBreadCrumbAsync(dataSource, null, ">>"),
-                Value = dataSource.Id.ToString()
+                Text = await _categoryService.GetFormattedBreadCrumbAsync(category, null, ">>"),
+                Value = category.Id.ToString()
             }).ToListAsync();
 
             // The placeholder goes at index 0 with value "0", so the list always has at least one
@@ -82,10 +82,10 @@ namespace ObneRia.Nop.Plugins.SmartProductCollections.Helpers
         {
             // returnDefaultValue: true makes a manufacturer with no translation in the current
             // language show its stored Name, not an empty label.
-            var allAvailableManufacturerSelects = await (await _manufacturerService.GetAllManufacturersAsync()).SelectAwait(async dataSource => new SelectListItem
+            var allAvailableManufacturerSelects = await (await _manufacturerService.GetAllManufacturersAsync()).SelectAwait(async manufacturer => new SelectListItem
             {
-                Text = await _localizationService.GetLocalizedAsync(dataSource, x => x.Name, returnDefaultValue: true),
-                Value = dataSource.Id.ToString()
+                Text = await _localizationService.GetLocalizedAsync(manufacturer, x => x.Name, returnDefaultValue: true),
+                Value = manufacturer.Id.ToString()
             }).ToListAsync();
 
             // Same "not selected" placeholder as the category list, with value "0" meaning no
@@ -102,10 +102,10 @@ namespace ObneRia.Nop.Plugins.SmartProductCollections.Helpers
         public async Task<IList<SelectListItem>> GetAvailableVendorsAsync()
         {
             // Vendor labels use the same localized-name fallback as manufacturers.
-            var allAvailableVendorSelects = await (await _vendorService.GetAllVendorsAsync()).SelectAwait(async dataSource => new SelectListItem
+            var allAvailableVendorSelects = await (await _vendorService.GetAllVendorsAsync()).SelectAwait(async vendor => new SelectListItem
             {
-                Text = await _localizationService.GetLocalizedAsync(dataSource, x => x.Name, returnDefaultValue: true),
-                Value = dataSource.Id.ToString()
+                Text = await _localizationService.GetLocalizedAsync(vendor, x => x.Name, returnDefaultValue: true),
+                Value = vendor.Id.ToString()
             }).ToListAsync();
 
             // Placeholder first, so a vendor tab with no vendor picked keeps EntityId 0.

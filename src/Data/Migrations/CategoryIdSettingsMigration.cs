@@ -140,7 +140,7 @@ namespace ObneRia.Nop.Plugins.SmartProductCollections.Data.Migrations
                 groupDisplayOrder++;
             }
 
-            // Save the information about the groups that are being with settings
+            // Save the category-to-group pairs of the migrated groups as the new setting
             _settingService.SetSettingAsync("smartproductcollectionscategorysettings.categorygroupids", string.Join(",", migratedCategoryGroupIds)).Wait();
 
             // Old settings are deleted only after the new one is saved; if every category was

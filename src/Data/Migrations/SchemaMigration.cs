@@ -13,7 +13,7 @@ using System.Collections.Generic;
 namespace ObneRia.Nop.Plugins.SmartProductCollections.Data.Migrations
 {
     /// <summary>
-    /// Create base schema for smart product colections plugin
+    /// Create base schema for smart product collections plugin
     /// </summary>
     [NopMigration("2020/04/22 09:00:00:0000012", "Smart Product Collections base schema")]
     public class SchemaMigration : BasenorveRiaSchemaMigration
